@@ -1,0 +1,32 @@
+using System.Runtime.Serialization;
+
+namespace Prisatix.MAUI.iOS
+{
+    /// <summary>
+    /// Holds the crashs information.
+    /// </summary>
+    [DataContract]
+    internal class Crash
+    {
+        /// <summary>
+        /// The C# name Message holds the exception type; the JSON keys come from these Name values.
+        /// </summary>
+        [DataMember(Name = "crashName")]
+        public string Message { get; set; }
+        [DataMember(Name = "reason")]
+        public string Reason { get; set; }
+        [DataMember(Name = "stacktrace")]
+        public string Stacktrace { get; set; }
+        [DataMember(Name = "technologyType")]
+        public string TechnologyType { get; set; }
+
+        public Crash(string Message, string Reason, string Stacktrace)
+        {
+            this.Message = Message;
+            this.Reason = Reason;
+            this.Stacktrace = Stacktrace;
+            // Every crash gets the same fixed technology type.
+            this.TechnologyType = "x";
+        }
+    }
+}
