@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Runtime.Serialization.Json;
 using System.Xml;
+using Prisatix.MAUI.Native;
 
 namespace Prisatix.MAUI.iOS
 {

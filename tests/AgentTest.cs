@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Prisatix.MAUI.iOS;
+using Prisatix.MAUI.Native;
+using Xunit;
+using NativeAgent = Prisatix.MAUI.Binding.iOS.Prisatix;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Prisatix.MAUI.Tests
+{
+    /// <summary>
+    /// Captures standard output and starts each test with a newly launched native agent; puts
+    /// back the static state that a test changes.
+    /// </summary>
+    public abstract class AgentTest : IDisposable
+    {
+        protected const string Url = "https://shop.test/orders";
+
+        protected readonly StringWriter output = new StringWriter();
+        private readonly TextWriter console = Console.Out;
+        private readonly bool crashHandlerWasEnabled = IosExceptionHandler.isCrashHandlerEnabled;
+
+        protected AgentTest()
+        {
+            Console.SetOut(output);
+            NativeAgent.Reset();
+        }
+
+        protected static List<string> Recorded => NativeAgent.Recorded;
+
+        /// <summary>
+        /// An agent built as Agent.Instance builds it.
+        /// </summary>
+        internal static Agent NewAgent()
+        {
+            ILogger logger = new IOSLogger();
+            return new Agent(new AgentBinding(logger), logger);
+        }
+
+        internal static Agent StartedAgent()
+        {
+            Agent agent = NewAgent();
+            agent.Start(Config());
+            return agent;
+        }
+
+        protected static Dictionary<string, object> Config() => new Dictionary<string, object>
+        {
+            { "DTXApplicationID", "app" },
+            { "DTXBeaconURL", "https://beacon.test" },
+        };
+
+        protected static void WritePlist(string entries)
+        {
+            File.WriteAllText("Prisatix.plist",
+                "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict>" + entries + "</dict></plist>");
+        }
+
+        public void Dispose()
+        {
+            File.Delete("Prisatix.plist");
+            IosExceptionHandler.isCrashHandlerEnabled = crashHandlerWasEnabled;
+            NativeAgent.Reset();
+            Console.SetOut(console);
+        }
+    }
+}
