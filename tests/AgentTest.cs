@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json;
 using Prisatix.MAUI.iOS;
 using Prisatix.MAUI.Native;
 using Xunit;
@@ -56,6 +57,28 @@ namespace Prisatix.MAUI.Tests
         {
             File.WriteAllText("Prisatix.plist",
                 "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict>" + entries + "</dict></plist>");
+        }
+
+        /// <summary>
+        /// The crash file that a registered handler writes for the exception raised, read and
+        /// removed.
+        /// </summary>
+        internal static JsonElement CrashFileAfter(Action<IosExceptionHandler> raise)
+        {
+            string crashFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Resources),
+                "Application Support", "DTXExternalCrashes", "PrisatixXamarinCrash.txt");
+            IosExceptionHandler handler = new IosExceptionHandler(new IOSLogger());
+            handler.RegisterCrashListener();
+            try
+            {
+                raise(handler);
+                return JsonDocument.Parse(File.ReadAllText(crashFile)).RootElement;
+            }
+            finally
+            {
+                handler.DisableCrashListener();
+                File.Delete(crashFile);
+            }
         }
 
         public void Dispose()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -15,9 +14,6 @@ namespace Prisatix.MAUI.Tests
     /// </summary>
     public class JobTests : AgentTest
     {
-        internal static readonly string CrashFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Resources),
-            "Application Support", "DTXExternalCrashes", "PrisatixXamarinCrash.txt");
-
         [Fact]
         public void J1_StartFromDictionary_StartsNativeAgentWithConvertedConfiguration()
         {
@@ -180,27 +176,17 @@ namespace Prisatix.MAUI.Tests
         [Fact]
         public void J10_UnhandledExceptions_AreWrittenAsJsonCrashFile()
         {
-            IosExceptionHandler handler = new IosExceptionHandler(new IOSLogger());
-            handler.RegisterCrashListener();
-            try
-            {
-                handler.TaskSchedulerUnobservedTaskException(null, new UnobservedTaskExceptionEventArgs(new AggregateException()));
-                Assert.Equal("System.AggregateException", ReadCrash().GetProperty("crashName").GetString());
+            JsonElement taskCrash = CrashFileAfter(handler =>
+                handler.TaskSchedulerUnobservedTaskException(null, new UnobservedTaskExceptionEventArgs(new AggregateException())));
+            JsonElement crash = CrashFileAfter(handler =>
+                handler.CurrentDomainUnhandledException(null, new UnhandledExceptionEventArgs(Thrown(), false)));
 
-                handler.CurrentDomainUnhandledException(null, new UnhandledExceptionEventArgs(Thrown(), false));
-                JsonElement crash = ReadCrash();
-
-                Assert.Equal(new[] { "crashName", "reason", "stacktrace", "technologyType" },
-                    crash.EnumerateObject().Select(property => property.Name).OrderBy(name => name));
-                Assert.Equal("System.InvalidOperationException", crash.GetProperty("crashName").GetString());
-                Assert.Equal("no stock", crash.GetProperty("reason").GetString());
-                Assert.Contains(nameof(Thrown), crash.GetProperty("stacktrace").GetString());
-            }
-            finally
-            {
-                handler.DisableCrashListener();
-                File.Delete(CrashFile);
-            }
+            Assert.Equal("System.AggregateException", taskCrash.GetProperty("crashName").GetString());
+            Assert.Equal(new[] { "crashName", "reason", "stacktrace", "technologyType" },
+                crash.EnumerateObject().Select(property => property.Name).OrderBy(name => name));
+            Assert.Equal("System.InvalidOperationException", crash.GetProperty("crashName").GetString());
+            Assert.Equal("no stock", crash.GetProperty("reason").GetString());
+            Assert.Contains(nameof(Thrown), crash.GetProperty("stacktrace").GetString());
         }
 
         private static Exception Thrown()
@@ -214,8 +200,6 @@ namespace Prisatix.MAUI.Tests
                 return e;
             }
         }
-
-        internal static JsonElement ReadCrash() => JsonDocument.Parse(File.ReadAllText(CrashFile)).RootElement;
 
         [Fact]
         public void J11_SessionControl_ShutdownLetsAgentStartAgainOnceNativeStopFinished()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json;
 using Foundation;
@@ -163,26 +162,17 @@ namespace Prisatix.MAUI.Tests
         public void CrashFile_CutsNameReasonAndStackTrace()
         {
             string frame = new string('f', 99) + Environment.NewLine;
-            IosExceptionHandler handler = new IosExceptionHandler(new IOSLogger());
-            handler.RegisterCrashListener();
-            try
-            {
-                Exception crashed = new LongException<Tuple<Dictionary<string, string>, Dictionary<string, string>, Dictionary<string, string>>>(
-                    new string('r', 1500), string.Concat(Enumerable.Repeat(frame, 2000)));
-                handler.CurrentDomainUnhandledException(null, new UnhandledExceptionEventArgs(crashed, false));
-                JsonElement crash = JobTests.ReadCrash();
+            Exception crashed = new LongException<Tuple<Dictionary<string, string>, Dictionary<string, string>, Dictionary<string, string>>>(
+                new string('r', 1500), string.Concat(Enumerable.Repeat(frame, 2000)));
 
-                Assert.Equal(crashed.GetType().ToString().Substring(0, 250), crash.GetProperty("crashName").GetString());
-                Assert.Equal(new string('r', 1000), crash.GetProperty("reason").GetString());
-                int keptFrames = 128000 / frame.Length;
-                Assert.Equal(string.Concat(Enumerable.Repeat(frame, keptFrames)).TrimEnd('\r', '\n'),
-                    crash.GetProperty("stacktrace").GetString().TrimEnd('\r', '\n'));
-            }
-            finally
-            {
-                handler.DisableCrashListener();
-                File.Delete(JobTests.CrashFile);
-            }
+            JsonElement crash = CrashFileAfter(handler =>
+                handler.CurrentDomainUnhandledException(null, new UnhandledExceptionEventArgs(crashed, false)));
+
+            Assert.Equal(crashed.GetType().ToString().Substring(0, 250), crash.GetProperty("crashName").GetString());
+            Assert.Equal(new string('r', 1000), crash.GetProperty("reason").GetString());
+            int keptFrames = 128000 / frame.Length;
+            Assert.Equal(string.Concat(Enumerable.Repeat(frame, keptFrames)).TrimEnd('\r', '\n'),
+                crash.GetProperty("stacktrace").GetString().TrimEnd('\r', '\n'));
         }
 
         private class LongException<T> : Exception
