@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
+using System.Threading.Tasks;
 using Prisatix.MAUI.iOS;
 using Prisatix.MAUI.Native;
 using Xunit;
@@ -12,8 +14,8 @@ using NativeAgent = Prisatix.MAUI.Binding.iOS.Prisatix;
 namespace Prisatix.MAUI.Tests
 {
     /// <summary>
-    /// Captures standard output and starts each test with a newly launched native agent; puts
-    /// back the static state that a test changes.
+    /// Captures standard output and starts each test with a newly launched native agent; turns
+    /// off the crash handler that a test leaves on.
     /// </summary>
     public abstract class AgentTest : IDisposable
     {
@@ -21,7 +23,6 @@ namespace Prisatix.MAUI.Tests
 
         protected readonly StringWriter output = new StringWriter();
         private readonly TextWriter console = Console.Out;
-        private readonly bool crashHandlerWasEnabled = IosExceptionHandler.isCrashHandlerEnabled;
 
         protected AgentTest()
         {
@@ -65,26 +66,48 @@ namespace Prisatix.MAUI.Tests
         /// </summary>
         internal static JsonElement CrashFileAfter(Action<IosExceptionHandler> raise)
         {
-            string crashFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Resources),
-                "Application Support", "DTXExternalCrashes", "PrisatixXamarinCrash.txt");
             IosExceptionHandler handler = new IosExceptionHandler(new IOSLogger());
             handler.RegisterCrashListener();
             try
             {
                 raise(handler);
-                return JsonDocument.Parse(File.ReadAllText(crashFile)).RootElement;
+                return JsonDocument.Parse(File.ReadAllText(CrashFile)).RootElement;
             }
             finally
             {
                 handler.DisableCrashListener();
-                File.Delete(crashFile);
+                File.Delete(CrashFile);
             }
         }
+
+        /// <summary>
+        /// Whether a task exception that nobody observes reaches a subscribed crash handler, which
+        /// writes the crash file; the file is removed.
+        /// </summary>
+        internal static bool UnobservedTaskExceptionWritesCrashFile()
+        {
+            FaultTask();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            bool written = File.Exists(CrashFile);
+            File.Delete(CrashFile);
+            return written;
+        }
+
+        private static string CrashFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Resources),
+            "Application Support", "DTXExternalCrashes", "PrisatixXamarinCrash.txt");
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void FaultTask() => Task.FromException(new InvalidOperationException("unobserved"));
 
         public void Dispose()
         {
             File.Delete("Prisatix.plist");
-            IosExceptionHandler.isCrashHandlerEnabled = crashHandlerWasEnabled;
+            if (IosExceptionHandler.isCrashHandlerEnabled)
+            {
+                new IosExceptionHandler(new IOSLogger()).DisableCrashListener();
+            }
+
             NativeAgent.Reset();
             Console.SetOut(console);
         }

@@ -47,7 +47,6 @@ namespace Prisatix.MAUI.Tests
         [Fact]
         public void J3_PrisatixPlist_StartsAgentWithItsLogLevelAndCrashHandler()
         {
-            IosExceptionHandler.isCrashHandlerEnabled = false;
             WritePlist("<key>DTXApplicationID</key><string>app</string><key>DTXBeaconURL</key><string>https://beacon.test</string>" +
                 "<key>DTXLogLevel</key><string>FINEST</string><key>DTXCrashHandlerXamarin</key><true/>");
 
@@ -59,6 +58,9 @@ namespace Prisatix.MAUI.Tests
             Assert.Contains("EnableCrashReportingWithReport True", Recorded);
             Assert.DoesNotContain(Recorded, item => item.StartsWith("StartupWithConfig"));
             Assert.Contains("[WARNING] Prisatix.MAUI.Agent Start: Prisatix already started!", output.ToString());
+            Assert.True(UnobservedTaskExceptionWritesCrashFile());
+            agent.ApplyUserPrivacyOptions(new UserPrivacyOptions(DataCollectionLevel.UserBehavior, false));
+            Assert.False(UnobservedTaskExceptionWritesCrashFile());
         }
 
         [Fact]

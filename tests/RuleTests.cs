@@ -64,7 +64,7 @@ namespace Prisatix.MAUI.Tests
         [Fact]
         public void Start_WithCrashHandlerOff_DisablesHandlerAndKeepsCrashReportingAsGiven()
         {
-            IosExceptionHandler.isCrashHandlerEnabled = true;
+            new IosExceptionHandler(new IOSLogger()).RegisterCrashListener();
             Dictionary<string, object> configuration = Config();
             configuration["DTXCrashHandlerXamarin"] = false;
 
@@ -78,7 +78,6 @@ namespace Prisatix.MAUI.Tests
         [Fact]
         public void Start_WithCrashHandlerOn_ForcesCrashReportingOnAndInstantOff()
         {
-            IosExceptionHandler.isCrashHandlerEnabled = false;
             Dictionary<string, object> configuration = Config();
             configuration["DTXCrashHandlerXamarin"] = true;
             configuration["DTXCrashReportingEnabled"] = false;
@@ -120,7 +119,7 @@ namespace Prisatix.MAUI.Tests
         [Fact]
         public void Plist_WithoutCrashHandlerKey_DisablesHandler()
         {
-            IosExceptionHandler.isCrashHandlerEnabled = true;
+            new IosExceptionHandler(new IOSLogger()).RegisterCrashListener();
             WritePlist("<key>DTXApplicationID</key><string>app</string>");
 
             NewAgent();
@@ -214,8 +213,7 @@ namespace Prisatix.MAUI.Tests
         [Fact]
         public void PrivacyOptions_CrashOptInSwitchesManagedHandler()
         {
-            Agent agent = StartedAgent();
-            IosExceptionHandler.isCrashHandlerEnabled = false;
+            Agent agent = NewAgent();
 
             agent.ApplyUserPrivacyOptions(new UserPrivacyOptions(DataCollectionLevel.UserBehavior, true));
             bool onAfterOptIn = IosExceptionHandler.isCrashHandlerEnabled;

@@ -64,12 +64,9 @@ namespace Prisatix.MAUI
                             if (configuration.ContainsKey(PropertyConstants.LOG_LEVEL))
                             {
                                 // A plain cast, so a non-string value throws InvalidCastException,
-                                // caught below. Every listed level maps to ALL; OFF, INFO and
-                                // unknown strings leave the level unchanged.
-                                if ((string)configuration[PropertyConstants.LOG_LEVEL] == "CONFIG" ||
-                                    (string)configuration[PropertyConstants.LOG_LEVEL] == "WARNING" ||
-                                    (string)configuration[PropertyConstants.LOG_LEVEL] == "SEVERE" ||
-                                    (string)configuration[PropertyConstants.LOG_LEVEL] == "FINE" ||
+                                // caught below. Every listed level maps to ALL; OFF, SEVERE,
+                                // WARNING, INFO, CONFIG and unknown strings leave the level unchanged.
+                                if ((string)configuration[PropertyConstants.LOG_LEVEL] == "FINE" ||
                                     (string)configuration[PropertyConstants.LOG_LEVEL] == "FINER" ||
                                     (string)configuration[PropertyConstants.LOG_LEVEL] == "FINEST" ||
                                     (string)configuration[PropertyConstants.LOG_LEVEL] == "ALL")
@@ -115,9 +112,7 @@ namespace Prisatix.MAUI
                             // data: Crashhandling will be disabled until changed back to true or configuration is removed to take default
                             if (IosExceptionHandler.isCrashHandlerEnabled)
                             {
-                                // This new handler instance only removes its own delegates, so
-                                // handlers added by other instances stay subscribed even though
-                                // the flag is cleared.
+                                // Removes the delegates of whichever handler registered them.
                                 new IosExceptionHandler(logger).DisableCrashListener();
                             }
                         }

@@ -18,8 +18,6 @@ namespace Prisatix.MAUI.iOS
         internal AgentBinding(ILogger logger)
         {
             this.logger = logger;
-            // This handler instance is the one whose delegates the binding's own register and
-            // disable calls add and remove.
             iosExceptionHandler = new IosExceptionHandler(logger);
         }
 
@@ -211,7 +209,7 @@ namespace Prisatix.MAUI.iOS
             }
             else if (IosExceptionHandler.isCrashHandlerEnabled)
             {
-                // Removes only this binding's own delegates.
+                // Removes the delegates of whichever handler registered them.
                 iosExceptionHandler.DisableCrashListener();
             }
         }

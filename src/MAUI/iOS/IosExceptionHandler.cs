@@ -17,10 +17,13 @@ namespace Prisatix.MAUI.iOS
         private static readonly string CrashFilePath = Path.Combine(dtxExternalCrashesDir, FileName);
 
         /// <summary>
-        /// Static and shared by all handler instances; it tracks only that some register happened,
-        /// not which instance's delegates are subscribed.
+        /// Static and shared by all handler instances; set by a register, cleared by a disable.
         /// </summary>
         internal static bool isCrashHandlerEnabled = false;
+
+        // The instance whose delegates the last register subscribed, so that a disable through
+        // any instance removes them.
+        private static IosExceptionHandler registeredHandler;
 
         private readonly ILogger logger;
 
@@ -43,6 +46,7 @@ namespace Prisatix.MAUI.iOS
             // The directory must exist before StoreCrash writes there; a failure to create it is
             // only logged.
             CreateCrashDirIfDoesNotExist();
+            registeredHandler = this;
             isCrashHandlerEnabled = true;
         }
 
@@ -52,8 +56,8 @@ namespace Prisatix.MAUI.iOS
         internal void DisableCrashListener()
         {
             logger.Debug("IosExceptionHandler DisableCrashListener()");
-            AppDomain.CurrentDomain.UnhandledException -= CurrentDomainUnhandledException;
-            TaskScheduler.UnobservedTaskException -= TaskSchedulerUnobservedTaskException;
+            AppDomain.CurrentDomain.UnhandledException -= registeredHandler.CurrentDomainUnhandledException;
+            TaskScheduler.UnobservedTaskException -= registeredHandler.TaskSchedulerUnobservedTaskException;
             isCrashHandlerEnabled = false;
         }
 
