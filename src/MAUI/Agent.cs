@@ -148,7 +148,7 @@ namespace Prisatix.MAUI
                     // nothing.
                     if (plistForLogLevel != null)
                     {
-                        NSString nsLogLevel = (NSString)plistForLogLevel.ValueForKey((NSString)"DTXLogLevel");
+                        NSString nsLogLevel = (NSString)plistForLogLevel.ValueForKey((NSString)PropertyConstants.LOG_LEVEL);
                         if (nsLogLevel != null)
                         {
                             string logLevel = nsLogLevel.ToString();

@@ -164,9 +164,9 @@ namespace Prisatix.MAUI.iOS
             if (plist != null)
             {
                 // if NOT DTXAutoStart exists or IS DTXAutoStart Set to 1
-                if ((plist.ContainsKey(new NSString("DTXAutoStart")) &&
-                        ((NSObject)plist.ValueForKey(new NSString("DTXAutoStart"))).ToString() == "1") ||
-                    (!plist.ContainsKey(new NSString("DTXAutoStart"))))
+                if ((plist.ContainsKey(new NSString(PropertyConstants.AUTO_START)) &&
+                        ((NSObject)plist.ValueForKey(new NSString(PropertyConstants.AUTO_START))).ToString() == "1") ||
+                    (!plist.ContainsKey(new NSString(PropertyConstants.AUTO_START))))
                 {
                     // TRUE if not existing or set
                     return true;
