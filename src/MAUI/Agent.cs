@@ -5,7 +5,7 @@ using Foundation;
 using CarthageBinding = Prisatix.MAUI.Binding.iOS.Prisatix;
 using Prisatix.MAUI.Native;
 using Prisatix.Base.Util;
-using NBUtil = Prisatix.MAUI.iOS.Util.IosUtil;
+using Prisatix.MAUI.iOS.Util;
 
 namespace Prisatix.MAUI
 {
@@ -122,7 +122,7 @@ namespace Prisatix.MAUI
 
                         // start binding library
                         // StartupWithConfig transforms all contents into BA Values
-                        CarthageBinding.StartupWithConfig(NBUtil.ConvertToNativeDictionary(configuration));
+                        CarthageBinding.StartupWithConfig(IosUtil.ConvertToNativeDictionary(configuration));
                         logger.Release($"{this} Start: Prisatix MAUI Package started!", LogMessageLevel.INFO);
                         logger.Debug($"{this} Start({configuration})");
                         // Set only after the native start call, so a throw inside it leaves the
