@@ -99,7 +99,7 @@ namespace Prisatix.MAUI.iOS
             if (isOpen && action != null)
             {
                 // The int widens to long for the native call and is never truncated.
-                action.ReportValueWithName(valueName, (long)value);
+                action.ReportValueWithName(valueName, value);
             }
         }
 

@@ -165,7 +165,7 @@ namespace Prisatix.MAUI.iOS
             {
                 // if NOT DTXAutoStart exists or IS DTXAutoStart Set to 1
                 if ((plist.ContainsKey(new NSString(PropertyConstants.AUTO_START)) &&
-                        ((NSObject)plist.ValueForKey(new NSString(PropertyConstants.AUTO_START))).ToString() == "1") ||
+                        plist.ValueForKey(new NSString(PropertyConstants.AUTO_START)).ToString() == "1") ||
                     (!plist.ContainsKey(new NSString(PropertyConstants.AUTO_START))))
                 {
                     // TRUE if not existing or set

@@ -108,7 +108,7 @@ namespace Prisatix.MAUI.iOS.Util
                 {
                     // Values render through ToString, so a plist boolean true is compared as "1"
                     // by callers.
-                    return ((NSObject)plist.ValueForKey((NSString)property)).ToString();
+                    return plist.ValueForKey((NSString)property).ToString();
                 }
             }
             // Null both for a missing plist and for a missing key.
