@@ -9,10 +9,10 @@ namespace Prisatix.MAUI.iOS
     internal class Crash
     {
         /// <summary>
-        /// The C# name Message holds the exception type; the JSON keys come from these Name values.
+        /// The JSON keys come from these Name values.
         /// </summary>
         [DataMember(Name = "crashName")]
-        public string Message { get; set; }
+        public string CrashName { get; set; }
         [DataMember(Name = "reason")]
         public string Reason { get; set; }
         [DataMember(Name = "stacktrace")]
@@ -20,9 +20,9 @@ namespace Prisatix.MAUI.iOS
         [DataMember(Name = "technologyType")]
         public string TechnologyType { get; set; }
 
-        public Crash(string Message, string Reason, string Stacktrace)
+        public Crash(string CrashName, string Reason, string Stacktrace)
         {
-            this.Message = Message;
+            this.CrashName = CrashName;
             this.Reason = Reason;
             this.Stacktrace = Stacktrace;
             // Every crash gets the same fixed technology type.

@@ -115,13 +115,13 @@ namespace Prisatix.MAUI.iOS
         private static string GenerateCrashString(Exception e)
         {
             // The full type name, e.g. System.NullReferenceException, cut to 250 chars below.
-            string cMessage = e.GetType().ToString(); // holds the exception type e.g. NullReferenceException
-            if (string.IsNullOrWhiteSpace(cMessage))
+            string cName = e.GetType().ToString(); // holds the exception type e.g. NullReferenceException
+            if (string.IsNullOrWhiteSpace(cName))
             {
                 throw new ArgumentException("Crash will not be reported because something is missing!");
             }
 
-            cMessage = AdjustStringLength(cMessage, 250);
+            cName = AdjustStringLength(cName, 250);
 
             string cReason = e.Message;
             // Null or whitespace messages pass through unchanged; others are cut to 1000 chars.
@@ -137,7 +137,7 @@ namespace Prisatix.MAUI.iOS
                 cStacktrace = AdjustStackTraceLength(e.StackTrace);
             }
 
-            return CrashObjToJsonString(new Crash(cMessage, cReason, cStacktrace));
+            return CrashObjToJsonString(new Crash(cName, cReason, cStacktrace));
         }
 
         /// <summary>
