@@ -79,15 +79,13 @@ namespace Prisatix.MAUI.iOS
         internal void CurrentDomainUnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             // The cast assumes the thrown object is an Exception; anything else throws here.
-            string contents = GenerateCrashString((Exception)e.ExceptionObject);
-            StoreCrash(contents);
+            StoreCrash(GenerateCrashString((Exception)e.ExceptionObject));
         }
 
         internal void TaskSchedulerUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
 
-            string contents = GenerateCrashString(e.Exception);
-            StoreCrash(contents);
+            StoreCrash(GenerateCrashString(e.Exception));
         }
 
         // Makes sure that the Crash Directory already exists - or creates it before writing to it
